@@ -237,7 +237,7 @@ namespace BBSv1
 					string.Empty,DataRowVersion.Default,null));
 
 				myCommand.Parameters["@iFlag"].Value=1;
-				myCommand.Parameters["@sName"].Value=Session["UserName"];
+				myCommand.Parameters["@sName"].Value=NameTB.Text;
 				myCommand.Parameters["@sProvince"].Value=ProvinceDL.Value;
 
 				if(Gender1CB.Checked)			

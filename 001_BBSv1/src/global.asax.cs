@@ -17,6 +17,9 @@ public class Global : System.Web.HttpApplication
 
 	protected void Session_Start(Object sender, EventArgs e)
 	{
+		Session["ConnDes"]=System.Web.Configuration.WebConfigurationManager.AppSettings["ConnDes"];
+		Session["UserName"]="";
+		Session["Pwd"]="";
 	}
 
 	protected void Application_BeginRequest(Object sender, EventArgs e)

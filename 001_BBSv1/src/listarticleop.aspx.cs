@@ -215,7 +215,7 @@ public class ListArticleOP : System.Web.UI.Page
 		else
 		{
 			if(iCurrentPageIndex>1)//确保不是第一页
-				TempStr="<a href='/bulletin/ListArticleOP.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex-1).ToString()+GetTargetUrl()+"'>上一页</a>"+" | ";
+				TempStr="<a href='/ListArticleOP.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex-1).ToString()+GetTargetUrl()+"'>上一页</a>"+" | ";
 			else
 				TempStr="上一页 | ";
 		}
@@ -224,7 +224,7 @@ public class ListArticleOP : System.Web.UI.Page
 		{
 			if(iCurrentPageIndex==i)
 				TempStr=TempStr
-					+"<a style='FONT-WEIGHT: bolder' href='/bulletin/ListArticleOP.aspx?BoardID="
+					+"<a style='FONT-WEIGHT: bolder' href='/ListArticleOP.aspx?BoardID="
 					+iBoardId
 					+"&Page="
 					+i.ToString()
@@ -234,7 +234,7 @@ public class ListArticleOP : System.Web.UI.Page
 					+"</a> ";
 			else
 				TempStr=TempStr
-					+"<a  href='/bulletin/ListArticle.aspx?BoardID="
+					+"<a  href='/ListArticleOP.aspx?BoardID="
 					+iBoardId
 					+"&Page="
 					+i.ToString()
@@ -249,7 +249,7 @@ public class ListArticleOP : System.Web.UI.Page
 		else
 		{
 			if(iCurrentPageIndex<iPageCount)//确保不是最后一页
-				TempStr=TempStr+" | <a href='/bulletin/ListArticleOP.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex+1).ToString()+GetTargetUrl()+"'>下一页 ";
+				TempStr=TempStr+" | <a href='/ListArticleOP.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex+1).ToString()+GetTargetUrl()+"'>下一页 ";
 			else
 				TempStr=TempStr+" | 下一页";
 		}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="BBSv1.Global" %>
