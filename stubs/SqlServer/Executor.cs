@@ -419,7 +419,7 @@ namespace SqlServer
 			byte done=(byte)(inProc?0xFF:0xFD);
 			try
 			{
-				if(kind=="SELECT"&&toks[i+1].K=='v'&&toks[i+2].U=="=")
+				if(kind=="SELECT"&&i+2<e&&toks[i+1].K=='v'&&toks[i+2].U=="=")
 					AssignSelect(i,e);
 				else
 				{
