@@ -27,7 +27,7 @@ namespace SqlServer
 			Value=Coerce(Kind(Type),v);
 		}
 
-		/// <summary>i int, b bit, d datetime, f float, s text; '?' for an unknown type.</summary>
+		/// <summary>i int, b bit, d datetime, s text; '?' for an unknown type.</summary>
 		public static char Kind(string type)
 		{
 			string t=(type??"").ToLowerInvariant();
@@ -37,8 +37,6 @@ namespace SqlServer
 				return 'i';
 			if(t.Contains("date")||t.Contains("time"))
 				return 'd';
-			if(t.Contains("float")||t.Contains("real")||t.Contains("doub")||t.Contains("dec")||t.Contains("num")||t.Contains("money"))
-				return 'f';
 			if(t.Contains("char")||t.Contains("text"))
 				return 's';
 			return '?';
@@ -54,7 +52,6 @@ namespace SqlServer
 				case 'i': return v is string?int.Parse(((string)v).Trim(),inv):Convert.ToInt32(v,inv);
 				case 'b': return v is string?((string)v).Trim()=="1"||((string)v).Trim().ToLowerInvariant()=="true":Convert.ToInt64(v,inv)!=0;
 				case 'd': return v is DateTime?v:DateTime.Parse(v.ToString(),inv);
-				case 'f': return Convert.ToDouble(v,inv);
 				case 's': return TokenWriter.Text(v);
 			}
 			return v;

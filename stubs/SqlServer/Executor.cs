@@ -53,12 +53,6 @@ namespace SqlServer
 						i++;
 					continue;
 				}
-				if(c=='/'&&next=='*')
-				{
-					int end=s.IndexOf("*/",i+2);
-					i=end<0?s.Length:end+2;
-					continue;
-				}
 				if((c=='N'||c=='n')&&next=='\'')
 					c=s[++i];
 				int st=i;
@@ -76,12 +70,6 @@ namespace SqlServer
 					i++;
 					kind='s';
 				}
-				else if(c=='[')
-				{
-					i=s.IndexOf(']',i)+1;
-					r.Add(new Tok{K='w',T="\""+s.Substring(st+1,i-st-2)+"\"",U=s.Substring(st+1,i-st-2).ToUpperInvariant()});
-					continue;
-				}
 				else if(c=='@'||c=='_'||c=='#'||char.IsLetter(c))
 				{
 					for(i++;i<s.Length&&(char.IsLetterOrDigit(s[i])||s[i]=='_'||s[i]=='@'||s[i]=='#'||s[i]=='$');i++);
@@ -92,7 +80,7 @@ namespace SqlServer
 					for(i++;i<s.Length&&(char.IsDigit(s[i])||s[i]=='.');i++);
 					kind='n';
 				}
-				else if("<> <= >= != !< !>".Contains(c.ToString()+next)&&next!=' ')
+				else if("<> <= >= !=".Contains(c.ToString()+next)&&next!=' ')
 					i+=2;
 				else
 					i++;
@@ -211,7 +199,7 @@ namespace SqlServer
 				case "ROLLBACK":
 					if(run)
 						engine.NonQuery(u);
-					return i+1<toks.Count&&(toks[i+1].U=="TRAN"||toks[i+1].U=="TRANSACTION"||toks[i+1].U=="WORK")?i+2:i+1;
+					return i+1<toks.Count&&(toks[i+1].U=="TRAN"||toks[i+1].U=="TRANSACTION")?i+2:i+1;
 				case "DECLARE":
 					return Declare(toks,i+1,vars);
 				case "SET":
@@ -280,14 +268,6 @@ namespace SqlServer
 						j++;
 					j++;
 				}
-				if(j<toks.Count&&toks[j].U=="=")
-				{
-					bool neg=toks[++j].U=="-";
-					if(neg)
-						j++;
-					Tok t=toks[j++];
-					v.Set(t.K=='s'?Unquote(t.T):t.U=="NULL"?(object)null:(neg?"-":"")+t.T);
-				}
 				if(j<toks.Count&&(toks[j].U=="OUTPUT"||toks[j].U=="OUT"))
 					j++;
 				vars[name]=v;
@@ -297,11 +277,6 @@ namespace SqlServer
 					break;
 			}
 			return j;
-		}
-
-		static string Unquote(string s)
-		{
-			return s.Substring(1,s.Length-2).Replace("''","'");
 		}
 
 		Var Lookup(string name)
@@ -378,13 +353,7 @@ namespace SqlServer
 					int end=commas.Count>1?commas[1]:close;
 					string x=Translate(commas[0]+1,end);
 					string style=commas.Count>1?toks[end+1].T:"";
-					switch(Var.Kind(toks[k+2].T))
-					{
-						case 's': parts.Add(style=="20"?"substr("+x+",1,19)":style=="126"?"replace("+x+",' ','T')":"CAST("+x+" AS TEXT)"); break;
-						case 'i': parts.Add("CAST("+x+" AS INTEGER)"); break;
-						case 'f': parts.Add("CAST("+x+" AS REAL)"); break;
-						default: parts.Add(x); break;
-					}
+					parts.Add(style=="20"?"substr("+x+",1,19)":style=="126"?"replace("+x+",' ','T')":"CAST("+x+" AS TEXT)");
 					k=close;
 				}
 				else if(t.K=='w'&&t.U=="IDENTITY"&&k+1<b&&toks[k+1].U=="(")
@@ -525,7 +494,7 @@ namespace SqlServer
 						if(!(row[c] is DBNull))
 						{
 							object v=row[c];
-							kinds[c]=v is long||v is int?'i':v is double?'f':v is bool?'b':v is DateTime?'d':'s';
+							kinds[c]=v is long||v is int?'i':v is bool?'b':v is DateTime?'d':'s';
 							break;
 						}
 				}

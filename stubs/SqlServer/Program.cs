@@ -172,58 +172,24 @@ namespace SqlServer
 			byte t=m[p++];
 			switch(t)
 			{
-				case 0x26: case 0x68: case 0x6D: case 0x6F:
+				case 0x26:
 				{
 					p++;
 					int n=m[p++];
-					int at=p;
 					p+=n;
 					if(n==0)
 						return DBNull.Value;
-					if(t==0x68)
-						return m[at]!=0;
-					if(t==0x6D)
-						return n==4?(double)BitConverter.ToSingle(m,at):BitConverter.ToDouble(m,at);
-					if(t==0x6F)
-						return n==4?new DateTime(1900,1,1).AddDays(BitConverter.ToUInt16(m,at)).AddMinutes(BitConverter.ToUInt16(m,at+2))
-							:new DateTime(1900,1,1).AddDays(BitConverter.ToInt32(m,at)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(m,at+4)/0.3));
-					return n==1?m[at]:n==2?BitConverter.ToInt16(m,at):n==4?BitConverter.ToInt32(m,at):(object)BitConverter.ToInt64(m,at);
+					return n==1?m[p-1]:n==2?BitConverter.ToInt16(m,p-2):n==4?BitConverter.ToInt32(m,p-4):(object)BitConverter.ToInt64(m,p-8);
 				}
-				case 0xE7: case 0xA7: case 0xEF: case 0xAF:
+				case 0xE7: case 0xA7:
 				{
-					int max=BitConverter.ToUInt16(m,p);
 					p+=7;
-					Encoding enc=(t&0x40)!=0?Encoding.Unicode:Ansi;
-					if(max!=0xFFFF)
-					{
-						int n=BitConverter.ToUInt16(m,p);
-						p+=2;
-						if(n==0xFFFF)
-							return DBNull.Value;
-						p+=n;
-						return enc.GetString(m,p-n,n);
-					}
-					if(BitConverter.ToInt64(m,p)==-1)
-					{
-						p+=8;
-						return DBNull.Value;
-					}
-					p+=8;
-					MemoryStream ms=new MemoryStream();
-					for(int n;(n=BitConverter.ToInt32(m,p))!=0;p+=n)
-						ms.Write(m,p+=4,n);
-					p+=4;
-					return enc.GetString(ms.ToArray());
-				}
-				case 0x63: case 0x23:
-				{
-					p+=9;
-					int n=BitConverter.ToInt32(m,p);
-					p+=4;
-					if(n==-1)
+					int n=BitConverter.ToUInt16(m,p);
+					p+=2;
+					if(n==0xFFFF)
 						return DBNull.Value;
 					p+=n;
-					return (t==0x63?Encoding.Unicode:Ansi).GetString(m,p-n,n);
+					return (t==0xE7?Encoding.Unicode:Ansi).GetString(m,p-n,n);
 				}
 			}
 			throw new NotSupportedException("parameter type 0x"+t.ToString("X2"));

@@ -86,37 +86,28 @@ namespace SqlServer
 			b.Write((byte)1);
 			b.Write(0);
 			b.Write((ushort)1);
-			bool plp=Plp(kind,value);
-			TypeInfo(kind,plp);
-			Value(kind,plp,value);
+			TypeInfo(kind);
+			Value(kind,value);
 		}
 
-		/// <summary>COLMETADATA and ROW tokens; kinds are i int, b bit, d datetime, f float, s nvarchar.</summary>
+		/// <summary>COLMETADATA and ROW tokens; kinds are i int, b bit, d datetime, s nvarchar.</summary>
 		public void Rows(string[] names,char[] kinds,List<object[]> rows)
 		{
 			b.Write((byte)0x81);
 			b.Write((ushort)names.Length);
-			bool[] plp=new bool[names.Length];
 			for(int c=0;c<names.Length;c++)
 			{
-				foreach(object[] row in rows)
-					plp[c]|=Plp(kinds[c],row[c]);
 				b.Write(0);
 				b.Write((ushort)1);
-				TypeInfo(kinds[c],plp[c]);
+				TypeInfo(kinds[c]);
 				BVarChar(names[c]);
 			}
 			foreach(object[] row in rows)
 			{
 				b.Write((byte)0xD1);
 				for(int c=0;c<names.Length;c++)
-					Value(kinds[c],plp[c],row[c]);
+					Value(kinds[c],row[c]);
 			}
-		}
-
-		static bool Plp(char kind,object v)
-		{
-			return kind=='s'&&v!=null&&!(v is DBNull)&&Text(v).Length>4000;
 		}
 
 		public static string Text(object v)
@@ -128,77 +119,49 @@ namespace SqlServer
 			return Convert.ToString(v,CultureInfo.InvariantCulture);
 		}
 
-		void TypeInfo(char kind,bool plp)
+		void TypeInfo(char kind)
 		{
 			switch(kind)
 			{
 				case 'i': b.Write(new byte[]{0x26,4}); break;
 				case 'b': b.Write(new byte[]{0x68,1}); break;
 				case 'd': b.Write(new byte[]{0x6F,8}); break;
-				case 'f': b.Write(new byte[]{0x6D,8}); break;
 				default:
 					b.Write((byte)0xE7);
-					b.Write((ushort)(plp?0xFFFF:8000));
+					b.Write((ushort)8000);
 					b.Write(TdsSession.Collation);
 					break;
 			}
 		}
 
-		void Value(char kind,bool plp,object v)
+		void Value(char kind,object v)
 		{
 			bool isNull=v==null||v is DBNull;
-			switch(kind)
+			if(kind=='s')
 			{
-				case 'i': case 'b': case 'd': case 'f':
-					if(isNull)
-					{
-						b.Write((byte)0);
-						return;
-					}
-					if(kind=='i')
-					{
-						b.Write((byte)4);
-						b.Write(Convert.ToInt32(v,CultureInfo.InvariantCulture));
-					}
-					else if(kind=='b')
-					{
-						b.Write((byte)1);
-						b.Write((byte)(Convert.ToBoolean(v)?1:0));
-					}
-					else if(kind=='f')
-					{
-						b.Write((byte)8);
-						b.Write(Convert.ToDouble(v,CultureInfo.InvariantCulture));
-					}
-					else
-					{
-						DateTime d=v is DateTime?(DateTime)v:DateTime.Parse(v.ToString(),CultureInfo.InvariantCulture);
-						b.Write((byte)8);
-						b.Write((d.Date-new DateTime(1900,1,1)).Days);
-						b.Write((uint)Math.Round(d.TimeOfDay.TotalMilliseconds*0.3));
-					}
-					return;
+				byte[] data=isNull?null:Encoding.Unicode.GetBytes(Text(v));
+				b.Write((ushort)(isNull?0xFFFF:data.Length));
+				if(!isNull)
+					b.Write(data);
 			}
-			if(isNull)
+			else if(isNull)
+				b.Write((byte)0);
+			else if(kind=='i')
 			{
-				if(plp)
-					b.Write(-1L);
-				else
-					b.Write((ushort)0xFFFF);
-				return;
+				b.Write((byte)4);
+				b.Write(Convert.ToInt32(v,CultureInfo.InvariantCulture));
 			}
-			byte[] data=Encoding.Unicode.GetBytes(Text(v));
-			if(plp)
+			else if(kind=='b')
 			{
-				b.Write((long)data.Length);
-				b.Write(data.Length);
-				b.Write(data);
-				b.Write(0);
+				b.Write((byte)1);
+				b.Write((byte)(Convert.ToBoolean(v)?1:0));
 			}
 			else
 			{
-				b.Write((ushort)data.Length);
-				b.Write(data);
+				DateTime d=v is DateTime?(DateTime)v:DateTime.Parse(v.ToString(),CultureInfo.InvariantCulture);
+				b.Write((byte)8);
+				b.Write((d.Date-new DateTime(1900,1,1)).Days);
+				b.Write((uint)Math.Round(d.TimeOfDay.TotalMilliseconds*0.3));
 			}
 		}
 	}
