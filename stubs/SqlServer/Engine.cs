@@ -131,7 +131,7 @@ namespace SqlServer
 					if(name.ToLowerInvariant()=="sp_executesql")
 					{
 						if(args.Count>1)
-							Executor.Declare(Executor.Lex(args[1].Value.ToString()),0,vars);
+							Executor.Declare(Executor.Lex(args[1].Value.ToString()),0,vars,new List<string>());
 						for(int i=2;i<args.Count;i++)
 							vars[args[i].Name].Set(args[i].Value);
 						new Executor(this,Executor.Lex(args[0].Value.ToString()),vars,w,true).RunBatch();

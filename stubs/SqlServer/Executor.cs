@@ -151,20 +151,26 @@ namespace SqlServer
 			string what=toks[1].U;
 			if(what=="PROC"||what=="PROCEDURE")
 			{
-				string name;
-				Name(toks,2,out name);
-				engine.StoreProcedure(name,Source);
+				engine.StoreProcedure(toks[2].T,Source);
 			}
 			else
 				engine.NonQuery(Translate(0,toks.Count));
 		}
 
-		static int Name(List<Tok> toks,int i,out string name)
+		/// <summary>The first token from a to b, outside parentheses, that is one of stops; b if none is.</summary>
+		int Until(int a,int b,params string[] stops)
 		{
-			while(i+2<toks.Count&&toks[i+1].U==".")
-				i+=2;
-			name=toks[i].T.Trim('"');
-			return i+1;
+			for(int depth=0;a<b;a++)
+			{
+				string u=toks[a].U;
+				if(u=="(")
+					depth++;
+				else if(u==")")
+					depth--;
+				else if(depth==0&&Array.IndexOf(stops,u)>=0)
+					break;
+			}
+			return a;
 		}
 
 		/// <summary>Runs (or, with run false, only steps over) the statement at i; returns where the next begins.</summary>
@@ -201,7 +207,7 @@ namespace SqlServer
 						engine.NonQuery(u);
 					return i+1<toks.Count&&(toks[i+1].U=="TRAN"||toks[i+1].U=="TRANSACTION")?i+2:i+1;
 				case "DECLARE":
-					return Declare(toks,i+1,vars);
+					return Declare(toks,i+1,vars,new List<string>());
 				case "SET":
 					e=EndOf(i+1,false);
 					if(run&&toks[i+1].K=='v'&&toks[i+2].U=="=")
@@ -222,10 +228,10 @@ namespace SqlServer
 			throw new TSqlException(156,"Incorrect syntax near the keyword '"+toks[i].T+"'.");
 		}
 
-		/// <summary>The end of the expression or statement from i: the next statement keyword outside parentheses and CASE.</summary>
+		/// <summary>The end of the expression or statement from i: the next statement keyword or ; outside parentheses.</summary>
 		int EndOf(int i,bool update)
 		{
-			int depth=0,cases=0;
+			int depth=0;
 			bool setSeen=!update;
 			for(;i<toks.Count;i++)
 			{
@@ -234,33 +240,26 @@ namespace SqlServer
 					depth++;
 				else if(t.U==")")
 					depth--;
-				else if(depth==0&&t.K=='w')
-				{
-					if(t.U=="CASE")
-						cases++;
-					else if(t.U=="END"&&cases>0)
-						cases--;
-					else if(cases==0)
-					{
-						if(t.U=="SET"&&!setSeen)
-							setSeen=true;
-						else if(Starts.Contains(t.U))
-							return i;
-					}
-				}
 				else if(depth==0&&t.U==";")
 					return i;
+				else if(depth==0&&t.K=='w')
+				{
+					if(t.U=="SET"&&!setSeen)
+						setSeen=true;
+					else if(Starts.Contains(t.U))
+						return i;
+				}
 			}
 			return i;
 		}
 
-		public static int Declare(List<Tok> toks,int j,Dictionary<string,Var> vars)
+		/// <summary>Declares the variables listed from j (a DECLARE, a procedure's parameters, sp_executesql's declaration), adding their names to order.</summary>
+		public static int Declare(List<Tok> toks,int j,Dictionary<string,Var> vars,List<string> order)
 		{
 			while(j<toks.Count&&toks[j].K=='v')
 			{
 				string name=toks[j++].T;
-				if(toks[j].U=="AS")
-					j++;
+				order.Add(name);
 				Var v=new Var(toks[j++].T);
 				if(j<toks.Count&&toks[j].U=="(")
 				{
@@ -268,7 +267,7 @@ namespace SqlServer
 						j++;
 					j++;
 				}
-				if(j<toks.Count&&(toks[j].U=="OUTPUT"||toks[j].U=="OUT"))
+				if(j<toks.Count&&toks[j].U=="OUTPUT")
 					j++;
 				vars[name]=v;
 				if(j<toks.Count&&toks[j].U==",")
@@ -340,19 +339,10 @@ namespace SqlServer
 				else if(t.K=='w'&&t.U=="CONVERT"&&k+1<b&&toks[k+1].U=="(")
 				{
 					int close=Match(k+1);
-					List<int> commas=new List<int>();
-					for(int m=k+2,depth=0;m<close;m++)
-					{
-						if(toks[m].U=="(")
-							depth++;
-						else if(toks[m].U==")")
-							depth--;
-						else if(depth==0&&toks[m].U==",")
-							commas.Add(m);
-					}
-					int end=commas.Count>1?commas[1]:close;
-					string x=Translate(commas[0]+1,end);
-					string style=commas.Count>1?toks[end+1].T:"";
+					int comma=Until(k+2,close,",");
+					int end=Until(comma+1,close,",");
+					string x=Translate(comma+1,end);
+					string style=end<close?toks[end+1].T:"";
 					parts.Add(style=="20"?"substr("+x+",1,19)":style=="126"?"replace("+x+",' ','T')":"CAST("+x+" AS TEXT)");
 					k=close;
 				}
@@ -421,17 +411,7 @@ namespace SqlServer
 			for(int k=i+1;;)
 			{
 				names.Add(toks[k].T);
-				int m=k+2;
-				for(int depth=0;m<e;m++)
-				{
-					string u=toks[m].U;
-					if(u=="(")
-						depth++;
-					else if(u==")")
-						depth--;
-					else if(depth==0&&(u==","||u=="FROM"))
-						break;
-				}
+				int m=Until(k+2,e,",","FROM");
 				exprs.Add(Translate(k+2,m));
 				if(m<e&&toks[m].U==",")
 				{
@@ -508,31 +488,17 @@ namespace SqlServer
 		/// <summary>EXEC name args, or a procedure named as a batch's first word.</summary>
 		int CallStmt(int i,bool run)
 		{
-			string name;
-			int j=Name(toks,i,out name);
-			int e=EndOf(j,false);
+			int e=EndOf(i+1,false);
 			if(run)
 			{
 				List<Arg> args=new List<Arg>();
-				for(int a=j;a<e;)
+				for(int a=i+1;a<e;)
 				{
-					int b=a;
-					for(int depth=0;b<e&&!(depth==0&&toks[b].U==",");b++)
-						depth+=toks[b].U=="("?1:toks[b].U==")"?-1:0;
-					Arg arg=new Arg();
-					int next=b+1;
-					if(toks[a].K=='v'&&a+1<b&&toks[a+1].U=="=")
-					{
-						arg.Name=toks[a].T;
-						a+=2;
-					}
-					if(toks[b-1].U=="OUTPUT"||toks[b-1].U=="OUT")
-						b--;
-					arg.Value=Eval(a,b);
-					args.Add(arg);
-					a=next;
+					int b=Until(a,e,",");
+					args.Add(new Arg{Value=Eval(a,b)});
+					a=b+1;
 				}
-				Call(name,args,new Dictionary<string,Var>(StringComparer.OrdinalIgnoreCase));
+				Call(toks[i].T,args,new Dictionary<string,Var>(StringComparer.OrdinalIgnoreCase));
 			}
 			return e;
 		}
@@ -541,18 +507,8 @@ namespace SqlServer
 		public void Call(string name,List<Arg> args,Dictionary<string,Var> vars)
 		{
 			List<Tok> proc=Lex(engine.ProcedureText(name));
-			string ignored;
-			int j=Name(proc,2,out ignored);
-			if(proc[j].U=="(")
-				j++;
-			int first=j;
 			List<string> order=new List<string>();
-			for(int k=j;k<proc.Count&&proc[k].U!="AS";k++)
-				if(proc[k].K=='v'&&(k==first||proc[k-1].U==","))
-					order.Add(proc[k].T);
-			j=Declare(proc,j,vars);
-			if(proc[j].U==")")
-				j++;
+			int j=Declare(proc,3,vars,order);
 			for(int a=0;a<args.Count;a++)
 			{
 				string p=args[a].Name??(a<order.Count?order[a]:null);

@@ -169,8 +169,7 @@ namespace BBSv1.Tests
 			b.Click("ManageForum.aspx",name,"取消");
 			Assert.Null(b.Value("Edit_BoardType"));
 			b.Click("ManageForum.aspx",name,"编辑");
-			b.Click("ManageForum.aspx",name,"更新",Regex.Match(b.Page,"name=\"([^\"]*Edit_BoardType)\"").Groups[1].Value,renamed,
-				Regex.Match(b.Page,"name=\"([^\"]*Edit_BoardAlive)\"").Groups[1].Value,"on");
+			b.Click("ManageForum.aspx",name,"更新",b.Field("Edit_BoardType"),renamed,b.Field("Edit_BoardAlive"),"on");
 			Assert.Equal(1,Convert.ToInt32(site.Sql("SELECT BoardAlive FROM KL_BBS_BoardType WHERE BoardType=@p0",renamed)));
 			b.Click("ManageForum.aspx",renamed,"删除");
 			Assert.DoesNotContain(renamed,b.Page);
@@ -212,8 +211,7 @@ namespace BBSv1.Tests
 			b.Click("ManageForums.aspx",exp,"取消");
 			Assert.Null(b.Value("Edit_BoardExp"));
 			b.Click("ManageForums.aspx",exp,"编辑");
-			string row="dgBoard$"+Regex.Match(b.Page,"name=\"dgBoard\\$(ctl\\d+)\\$Edit_BoardExp").Groups[1].Value+"$";
-			b.Click("ManageForums.aspx",exp,"更新",row+"Edit_BoardExp",renamed,row+"Edit_UserName","1");
+			b.Click("ManageForums.aspx",exp,"更新",b.Field("Edit_BoardExp"),renamed,b.Field("Edit_UserName"),"1");
 			Assert.Equal(1,Convert.ToInt32(site.Sql("SELECT BoardOwn FROM KL_BBS_Board WHERE BoardExp=@p0",renamed)));
 			Assert.Equal(0,Convert.ToInt32(site.Sql("SELECT BoardLive FROM KL_BBS_Board WHERE BoardExp=@p0",renamed)));
 			b.Click("ManageForums.aspx",renamed,"删除");
@@ -285,7 +283,7 @@ namespace BBSv1.Tests
 			b.Get("ManageForum.aspx");
 			string login=b.Redirects.Single();
 			Assert.Contains("/Login.aspx?&TarUrl=",login);
-			b.Post(login,"tbUserName","admin","tbPwd","admin","ImageButton1.x","5","ImageButton1.y","5");
+			b.Login("admin","admin",login.Substring(login.IndexOf('?')));
 			Assert.Contains("/ManageForum.aspx",b.Redirects.Single());
 			Assert.Contains("id=\"dgBoardType\"",b.Page);
 		}

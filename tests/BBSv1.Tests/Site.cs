@@ -131,6 +131,12 @@ namespace BBSv1.Tests
 			return m.Success?WebUtility.HtmlDecode(Attr(m.Value,"value")):null;
 		}
 
+		/// <summary>The posted name of the field whose name ends with $id, such as a grid row's edit box.</summary>
+		public string Field(string id)
+		{
+			return Regex.Match(Page,"name=\"([^\"]*\\$"+id+")\"").Groups[1].Value;
+		}
+
 		static string Attr(string tag,string name)
 		{
 			return Regex.Match(tag,name+"=\"([^\"]*)\"").Groups[1].Value;
