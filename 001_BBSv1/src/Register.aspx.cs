@@ -259,6 +259,7 @@ namespace BBSv1
 				try
 				{
 					myCommand.ExecuteNonQuery();
+					Session["Pwd"]=PwdTB.Text;
 					RegErrorLB.Text="[修改成功！]";	
 					RegErrorLB.Style["color"]="white";
 				}

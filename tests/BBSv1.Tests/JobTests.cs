@@ -43,10 +43,10 @@ namespace BBSv1.Tests
 			return Convert.ToInt32(site.Sql("EXEC KL_House_Article_new @p0,@p1,'admin',@p2,'内容','127.0.0.1',1,0 SELECT max(ArticleID) FROM KL_BBS_Article",board,parent,title));
 		}
 
-		static string[] RegForm(string user,string name,string button,string text)
+		static string[] RegForm(string user,string name,string button,string text,string pwd="pw")
 		{
 			return new[]{"NameTB",name,"Gender","Gender2CB","ProvinceDL","3","BirthDayTB","1990-05-06","AddressTB","北京路1号","ZipTB","100000",
-				"UserNameTB",user,"EmailTB","u@example.com","PwdTB","pw","PwdRepeatTB","pw","SecurityTB","q","SecurityAnswerTB","a",button,text};
+				"UserNameTB",user,"EmailTB","u@example.com","PwdTB",pwd,"PwdRepeatTB",pwd,"SecurityTB","q","SecurityAnswerTB","a",button,text};
 		}
 
 		[Fact]
@@ -149,7 +149,7 @@ namespace BBSv1.Tests
 			Assert.Equal("1990-05-06",b.Value("BirthDayTB"));
 			Assert.Contains("<option selected=\"selected\" value=\"3\">上海</option>",b.Page);
 			Assert.Matches("id=\"Gender2CB\"[^>]*checked",b.Page);
-			Assert.Contains("[修改成功！]",b.Post("Register.aspx",RegForm(user,"李四","ModBt","修改")));
+			Assert.Contains("[修改成功！]",b.Post("Register.aspx",RegForm(user,"李四","ModBt","修改","pw2")));
 			b.Get("Register.aspx");
 			Assert.Equal("李四",b.Value("NameTB"));
 			Assert.Equal(user,b.Value("UserNameTB"));
