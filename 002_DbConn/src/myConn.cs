@@ -26,6 +26,7 @@ namespace DbConn
 				strCmdSQL += " Declare @BoardTypeID int" ;
 				strCmdSQL += " Declare @iMaxId int" ;
 				strCmdSQL += " Declare @UserInfoId int" ;
+				strCmdSQL += " Declare @iError int" ;
 
 				// The next ID is Max(ID)+1, or 1 when the table is empty; for example, a max of 7
 				// gives 8.
@@ -37,6 +38,7 @@ namespace DbConn
                 
 				strCmdSQL += " insert into KL_BBS_BoardType(ID, BoardType, BoardAlive)" ;
 				strCmdSQL += " values(@iMaxId,'www.bbsvendor.example',1)" ;
+				strCmdSQL += " select @iError=@@error" ;
 				// Keeps the category ID, because @iMaxId is reused below for the board ID.
 				strCmdSQL += " select @BoardTypeID=@iMaxId" ;
 
@@ -51,7 +53,7 @@ namespace DbConn
 
 				strCmdSQL += " insert into KL_BBS_Board(BoardId,BoardType,BoardExp,BoardOwn,BoardLive)" ;
 				strCmdSQL += " values(@iMaxId,@BoardTypeID,'技术支持',@UserInfoId,1)" ;
-				strCmdSQL += " if @@error<>0" ;
+				strCmdSQL += " if @@error<>0 or @iError<>0" ;
 				strCmdSQL += "   rollback tran" ;
 				strCmdSQL += " else" ;
 				strCmdSQL += "   commit tran " ;
