@@ -101,12 +101,12 @@ namespace BBSv1
 		public string GetTargetUrl()
 		{
 			string TarUrl;
-			// An incoming TarUrl is passed on unchanged so that repeated redirects keep the first
-			// target; otherwise the current path and query become the target.
+			// An incoming TarUrl is passed on, encoded again, so that repeated redirects keep the
+			// first target; otherwise the current path and query, encoded, become the target.
 			if (Request.QueryString["TarUrl"] == "" || Request.QueryString["TarUrl"] == null)
-				TarUrl = "&TarUrl=" + Server.UrlPathEncode(Request.ServerVariables["Script_Name"] + "?" + Request.ServerVariables["Query_String"]);
+				TarUrl = "&TarUrl=" + Server.UrlEncode(Request.ServerVariables["Script_Name"] + "?" + Request.ServerVariables["Query_String"]);
 			else
-				TarUrl = "&TarUrl=" + Request.QueryString["TarUrl"];
+				TarUrl = "&TarUrl=" + Server.UrlEncode(Request.QueryString["TarUrl"]);
 
 			return TarUrl;
 		}

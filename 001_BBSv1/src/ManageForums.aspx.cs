@@ -126,11 +126,11 @@ namespace BBSv1
 			string TarUrl;
 			if(Request.QueryString["TarUrl"]=="" || Request.QueryString["TarUrl"]==null)
 			{
-				TarUrl="&TarUrl="+Server.UrlPathEncode(Request.ServerVariables["Script_Name"]+"?"+Request.ServerVariables["Query_String"]);
+				TarUrl="&TarUrl="+Server.UrlEncode(Request.ServerVariables["Script_Name"]+"?"+Request.ServerVariables["Query_String"]);
 			}
 			else
 			{
-				TarUrl="&TarUrl="+Request.QueryString["TarUrl"];
+				TarUrl="&TarUrl="+Server.UrlEncode(Request.QueryString["TarUrl"]);
 			}	
 			return TarUrl;
 		}

@@ -72,8 +72,6 @@ namespace BBSv1
 			EmailTB.Text=myDataSet.Tables["UserInfo"].Rows[0]["Email"].ToString();
 			SecurityTB.Text=myDataSet.Tables["UserInfo"].Rows[0]["Question"].ToString();
 			SecurityAnswerTB.Text=myDataSet.Tables["UserInfo"].Rows[0]["Answer"].ToString();
-			PwdTB.Attributes["value"]=myDataSet.Tables["UserInfo"].Rows[0]["Pwd"].ToString();
-			PwdRepeatTB.Attributes["value"]=myDataSet.Tables["UserInfo"].Rows[0]["Pwd"].ToString();
 			string TempProvincen=myDataSet.Tables["UserInfo"].Rows[0]["Province"].ToString();
 
 			if(myDataSet.Tables["UserInfo"].Rows[0]["Sex"].ToString().ToLower()=="true")

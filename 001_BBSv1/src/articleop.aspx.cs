@@ -27,7 +27,7 @@ public class ArticleOP : System.Web.UI.Page
 				+"      KL_BBS_UserInfo ON KL_BBS_Board.BoardOwn = KL_BBS_UserInfo.Id INNER JOIN "
 				+"      KL_BBS_Article ON KL_BBS_Board.BoardID = KL_BBS_Article.BoardId "
 				+"WHERE (KL_BBS_Article.ArticleID = "+iArticleId+")";
-			if((GetUserPower(Session["UserName"].ToString())==1)||(GetValueFromTable(TempBoardOwner,"UserName").Trim()==Session["UserName"].ToString().Trim()))
+			if((GetUserPower(Session["UserName"].ToString())==1)||(GetValueFromTable(TempBoardOwner,"UserName")?.Trim()==Session["UserName"].ToString().Trim()))
 			{
 				switch(iType)
 				{
@@ -82,9 +82,10 @@ public class ArticleOP : System.Web.UI.Page
 	public int JudgeIntInput(string sInput)
 	{
 		//判断输入的目标参数是否有效
+		int iValue;
 		if((Request.QueryString[sInput]!="")&&(Request.QueryString[sInput]!=null))
-			if((Convert.ToInt32(Request.QueryString[sInput])>0)||(Convert.ToInt32(Request.QueryString[sInput])==0))
-				return Convert.ToInt32(Request.QueryString[sInput]);
+			if(int.TryParse(Request.QueryString[sInput],out iValue)&&((iValue>0)||(iValue==0)))
+				return iValue;
 			else
 				return 0;
 		else
@@ -117,10 +118,12 @@ public class ArticleOP : System.Web.UI.Page
     
 	public string GetValueFromTable(string SQL,string TarCol)
 	{
-		//生成查询的DataSet,从第一行指定列获取值，返回指定值
+		//生成查询的DataSet,从第一行指定列获取值，返回指定值；没有行时返回null
 		SqlDataAdapter MyCommand = new SqlDataAdapter(SQL, Conn1);
 		DataSet MyDataSet = new DataSet();
 		MyCommand.Fill(MyDataSet,"Value");
+		if(MyDataSet.Tables["Value"].Rows.Count==0)
+			return null;
 		return MyDataSet.Tables["Value"].Rows[0][TarCol].ToString();
 	}
 

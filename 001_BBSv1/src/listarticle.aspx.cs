@@ -171,9 +171,9 @@ public class ListArticle : System.Web.UI.Page
 	{
 		//判断输入的目标参数是否有效
 		string sValue=Request.QueryString[sInput];
-		if(sValue==""||sValue==null)
+		int iValue;
+		if(!int.TryParse(sValue,out iValue))
 			return 0;
-		int iValue=Convert.ToInt32(sValue);
 		if(iValue>=0)
 			return iValue;
 		return 0;
@@ -197,7 +197,7 @@ public class ListArticle : System.Web.UI.Page
 		}
 		//下一页
 		if(iPageCount!=1&&iCurrentPageIndex<iPageCount)
-			TempStr+=" | <a href='/ListArticle.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex+1).ToString()+"'>下一页 ";
+			TempStr+=" | <a href='/ListArticle.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex+1).ToString()+"'>下一页</a> ";
 		else
 			TempStr+=" | 下一页";
 		return "[页码:"+iCurrentPageIndex.ToString()+"/"+iPageCount.ToString()+"] "+TempStr;

@@ -82,10 +82,12 @@ public class ListArticleOP : System.Web.UI.Page
     
 	public string GetValueFromTable(string SQL,string TarCol)
 	{
-		//生成查询的DataSet,从第一行指定列获取值，返回指定值
+		//生成查询的DataSet,从第一行指定列获取值，返回指定值；没有行时返回null
 		SqlDataAdapter MyCommand = new SqlDataAdapter(SQL, Conn1);
 		DataSet MyDataSet = new DataSet();
 		MyCommand.Fill(MyDataSet,"Value");
+		if(MyDataSet.Tables["Value"].Rows.Count==0)
+			return null;
 		return MyDataSet.Tables["Value"].Rows[0][TarCol].ToString();
 	}
 
@@ -102,7 +104,7 @@ public class ListArticleOP : System.Web.UI.Page
 				+"FROM KL_BBS_Board INNER JOIN "
 				+"      KL_BBS_UserInfo ON KL_BBS_Board.BoardOwn = KL_BBS_UserInfo.Id "
 				+"WHERE (KL_BBS_Board.BoardID = "+iBoardId+")";
-			if((GetUserPower(Session["UserName"].ToString())==1)||(GetValueFromTable(TempBoardOwner,"UserName").Trim().ToLower()==Session["UserName"].ToString().Trim()))
+			if((GetUserPower(Session["UserName"].ToString())==1)||(GetValueFromTable(TempBoardOwner,"UserName")?.Trim().ToLower()==Session["UserName"].ToString().Trim().ToLower()))
 			{
 				ShowBulletinOwner();
 				ShowArticle(iBoardId,JudgeIntInput("Page"),20,0);
@@ -197,9 +199,10 @@ public class ListArticleOP : System.Web.UI.Page
 	public int JudgeIntInput(string sInput)
 	{
 		//判断输入的目标参数是否有效
+		int iValue;
 		if((Request.QueryString[sInput]!="")&&(Request.QueryString[sInput]!=null))
-			if((Convert.ToInt32(Request.QueryString[sInput])>0)||(Convert.ToInt32(Request.QueryString[sInput])==0))
-				return Convert.ToInt32(Request.QueryString[sInput]);
+			if(int.TryParse(Request.QueryString[sInput],out iValue)&&((iValue>0)||(iValue==0)))
+				return iValue;
 			else
 				return 0;
 		else
@@ -249,7 +252,7 @@ public class ListArticleOP : System.Web.UI.Page
 		else
 		{
 			if(iCurrentPageIndex<iPageCount)//确保不是最后一页
-				TempStr=TempStr+" | <a href='/ListArticleOP.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex+1).ToString()+GetTargetUrl()+"'>下一页 ";
+				TempStr=TempStr+" | <a href='/ListArticleOP.aspx?BoardID="+iBoardId+"&Page="+(iCurrentPageIndex+1).ToString()+GetTargetUrl()+"'>下一页</a> ";
 			else
 				TempStr=TempStr+" | 下一页";
 		}

@@ -23,9 +23,9 @@ namespace BBSv1.Tests
 			return prefix+Guid.NewGuid().ToString("N").Substring(0,8);
 		}
 
-		string NewUser()
+		string NewUser(string prefix="u")
 		{
-			string user=Name("u");
+			string user=Name(prefix);
 			site.Sql("INSERT INTO KL_BBS_UserInfo(UserName,Pwd,UserPower) VALUES(@p0,'pw',0)",user);
 			return user;
 		}
@@ -149,6 +149,7 @@ namespace BBSv1.Tests
 			Assert.Equal("1990-05-06",b.Value("BirthDayTB"));
 			Assert.Contains("<option selected=\"selected\" value=\"3\">上海</option>",b.Page);
 			Assert.Matches("id=\"Gender2CB\"[^>]*checked",b.Page);
+			Assert.DoesNotContain("value=\"pw\"",b.Page);
 			Assert.Contains("[修改成功！]",b.Post("Register.aspx",RegForm(user,"李四","ModBt","修改","pw2")));
 			b.Get("Register.aspx");
 			Assert.Equal("李四",b.Value("NameTB"));
@@ -221,7 +222,7 @@ namespace BBSv1.Tests
 		[Fact]
 		public void ManageBoardTopicsAsOwnerOfThatBoardOnly()
 		{
-			string owner=NewUser();
+			string owner=NewUser("Owner");
 			int board=NewBoard(Name("分区"),Name("版面"),owner,1);
 			int topic=NewTopic(board,"主题一");
 			Browser b=new Browser();
