@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts BBSv1: the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:1433, fastcgi-mono-server4
-# serving 001_BBSv1 at / on 127.0.0.1:9000, and nginx on 127.0.0.1:8080. Ctrl-C (or TERM) stops all three.
-# Usage: ./start.sh [DATAFILE]   (default: data/bbs.db; a new file gets 001_BBSv1/sql/BBSv1.sql first)
+# serving BBSv1 at / on 127.0.0.1:9000, and nginx on 127.0.0.1:8080. Ctrl-C (or TERM) stops all three.
+# Usage: ./start.sh [DATAFILE]   (default: data/bbs.db; a new file gets BBSv1/sql/BBSv1.sql first)
 set -u
 root=$(cd "$(dirname "$0")" && pwd)
 data=${1:-$root/data/bbs.db}
@@ -13,10 +13,10 @@ trap 'stop; exit 0' INT TERM
 trap stop EXIT
 wait_port() { for i in $(seq 1 300); do (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open" >&2; exit 1; }
 
-mono "$root/stubs/SqlServer/bin/Debug/net48/SqlServer.exe" "$data" "$root/001_BBSv1/sql/BBSv1.sql" 1433 &
+mono "$root/stubs/SqlServer/bin/Debug/net48/SqlServer.exe" "$data" "$root/BBSv1/sql/BBSv1.sql" 1433 &
 pids="$pids $!"
 wait_port 1433
-fastcgi-mono-server4 /applications=/:"$root/001_BBSv1" /socket=tcp:127.0.0.1:9000 /printlog=false &
+fastcgi-mono-server4 /applications=/:"$root/BBSv1" /socket=tcp:127.0.0.1:9000 /printlog=false &
 pids="$pids $!"
 cat > "$run/nginx.conf" <<CONF
 worker_processes 1;
@@ -32,7 +32,7 @@ http {
 	scgi_temp_path $run/scgi;
 	server {
 		listen 127.0.0.1:8080;
-		root $root/001_BBSv1;
+		root $root/BBSv1;
 		location / {
 			include /etc/nginx/fastcgi_params;
 			fastcgi_param PATH_INFO "";

@@ -37,7 +37,7 @@ namespace BBSv1.Tests
 				Dispose();
 				throw new Exception("the site did not start");
 			}
-			ConnDes=XDocument.Load(Path.Combine(Root,"001_BBSv1","Web.config")).Descendants("add")
+			ConnDes=XDocument.Load(Path.Combine(Root,"BBSv1","Web.config")).Descendants("add")
 				.First(e=>(string)e.Attribute("key")=="ConnDes").Attribute("value").Value;
 			// A user entering the forum: the menu's first page view adds the vendor's category, board and topic.
 			new Browser().Get("Menu.aspx");
