@@ -85,7 +85,7 @@ namespace BBSv1
 		{
 			//定义查询字符串
 			string strSel = "SELECT ID, BoardType, BoardAlive, CONVERT(varchar, RegDate, 20) as RegDate FROM KL_BBS_BoardType";       
-			//创建数据库适配对象????数据集
+			//创建数据库适配对象和数据集
 			SqlDataAdapter myCommand = new SqlDataAdapter(strSel, Conn);
 			DataSet CID = new DataSet();
 			myCommand.Fill(CID,"BoardType");

@@ -97,7 +97,7 @@ namespace BBSv1
 
 		#endregion
 
-		#region ±¾Ò³ÎÄ¼þ·½·¨
+		#region 本页文件方法
 
 		public void LoginFlag()
 		{
