@@ -212,8 +212,6 @@ namespace BBSv1
 		{
 			string strDelete;
 			strDelete = "delete from KL_BBS_BoardType where ID=@ID";
-			
-			string id = dgBoardType.DataKeys[e.Item.ItemIndex].ToString();
 
 			SqlCommand myCommand = new SqlCommand(strDelete,Conn);
 

@@ -75,9 +75,7 @@ public class ListArticleOP : System.Web.UI.Page
      
 	public string FormatString(string sdt,string str)
 	{
-		DateTime date;
-		date=DateTime.Parse(sdt);
-		return date.ToString(str);
+		return DateTime.Parse(sdt).ToString(str);
 	}
     
 	public string GetValueFromTable(string SQL,string TarCol)
@@ -273,8 +271,7 @@ public class ListArticleOP : System.Web.UI.Page
 
 	public string GetStringLength(string str)
 	{
-		byte[] b = System.Text.Encoding.Default.GetBytes(str);
-		return b.Length.ToString();
+		return System.Text.Encoding.Default.GetBytes(str).Length.ToString();
 	}
     public string GetCoolGif(int Essential)
 {

@@ -56,8 +56,7 @@ public class Login : System.Web.UI.Page
 		}
          o.SqlConn=Conn;
 		o.ValidateNow();
-		string temp=o.Result;
-		if(temp.IndexOf("欢迎")!=-1)
+		if(o.Result.IndexOf("欢迎")!=-1)
 		{
 			Session["UserName"]=tbUserName.Text;
 			Session["Pwd"]=tbPwd.Text;
