@@ -7,13 +7,13 @@ using Xunit;
 
 namespace BBSv1.Tests
 {
-	/// <summary>One test a job of the site, as a user does it, then the rules the jobs rest on.</summary>
+	/// <summary>The forum used through its pages, as a user does it, then the rules that this rests on.</summary>
 	[Collection("site")]
-	public class JobTests
+	public class ForumTests
 	{
 		readonly Site site;
 
-		public JobTests(Site site)
+		public ForumTests(Site site)
 		{
 			this.site=site;
 		}
